@@ -1,0 +1,11 @@
+using System;
+
+namespace CamsFpHandler
+{
+    public class PRC
+    {
+        public int PID { set;  get; }
+        public int Port { set; get; }
+        public String Protocol { set; get; }
+    }
+}
