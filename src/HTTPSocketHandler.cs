@@ -640,13 +640,8 @@ namespace CamsFpHandler
                     // Create a buffer containing the encoded message to be sent. 
                     var responseBuffer = getResponseBuffer(responseString);
                     
-                    var responseData = new SocketAsyncEventArgs();
-
-                    responseData.SetBuffer(responseBuffer, 0, responseBuffer.Length);
-                    // Set a completion callback. 
-                    responseData.Completed += new EventHandler<SocketAsyncEventArgs>(SendCallback);
-                    // Send the data. (See the "SendCallback" method above.) 
-                    http.SendAsync(responseData);
+                    // Sent before handle() closes the socket in its finally.
+                    http.Send(responseBuffer);
 
 
                 }

@@ -102,7 +102,7 @@ namespace CamsFpHandler
                 {
                     Logger.info("Listen: Waiting for request");
                     Socket firstSocket = connection.AcceptSocket();
-                    if (firstSocket.IsBound)
+                    if (firstSocket.Connected)
                     {
                         
                         // One thread per accepted socket, so a slow client does not hold up

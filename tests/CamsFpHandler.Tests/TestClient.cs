@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CamsFpHandler.Tests
+{
+    /// <summary>
+    /// A client of the service on 127.0.0.1:53124, and the service's start and stop as mono-service calls them
+    /// </summary>
+    static class TestClient
+    {
+        public static void callService(Service1 service, String method, params object[] args)
+        {
+            typeof(Service1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, args);
+        }
+
+        public static void start(Service1 service)
+        {
+            callService(service, "OnStart", new object[] { new string[0] });
+        }
+
+        /// <summary>
+        /// Sends one request, with the multipart field txnid when given, and returns the body of its 200 answer
+        /// </summary>
+        public static String send(String method, String path, String txnid = null)
+        {
+            String headers = "";
+            String body = "";
+            if (txnid != null)
+            {
+                body = "--b\r\nContent-Disposition: form-data; name=\"txnid\"\r\n\r\n" + txnid + "\r\n--b--\r\n";
+                headers = "Content-Type: multipart/form-data; boundary=b\r\nContent-Length: " + body.Length + "\r\n";
+            }
+            using (TcpClient client = new TcpClient("127.0.0.1", 53124))
+            {
+                client.ReceiveTimeout = 20000;
+                NetworkStream stream = client.GetStream();
+                byte[] request = Encoding.ASCII.GetBytes(method + " " + path + " HTTP/1.1\r\nHost: 127.0.0.1\r\n" + headers + "\r\n" + body);
+                stream.Write(request, 0, request.Length);
+                String response = new StreamReader(stream).ReadToEnd();
+                Assert.StartsWith("HTTP/1.1 200 OK\r\n", response);
+                return response.Substring(response.IndexOf("\r\n\r\n") + 4);
+            }
+        }
+    }
+}
