@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -46,6 +47,16 @@ namespace CamsFpHandler.Tests
                 Assert.StartsWith("HTTP/1.1 200 OK\r\n", response);
                 return response.Substring(response.IndexOf("\r\n\r\n") + 4);
             }
+        }
+
+        /// <summary>
+        /// The answer's data decrypted with the security key
+        /// </summary>
+        public static JObject decrypt(String body, String serviceTagId, String securityKey)
+        {
+            JObject main = JObject.Parse(body);
+            Assert.Equal(serviceTagId, (String)main["service_tag_id"]);
+            return JObject.Parse(AESSecurity.decrypt((String)main["data"], securityKey));
         }
     }
 }
