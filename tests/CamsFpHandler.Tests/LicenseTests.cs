@@ -17,10 +17,11 @@ namespace CamsFpHandler.Tests
         const String SERVICE_TAG_ID = "TAG-7";
         const String AUTH_TOKEN = "auth-token-7";
         const String SECURITY_KEY = "security-key-7";
+        const String CALLBACK_URL = "http://127.0.0.1:53125/cams/callback/";
 
         private String fingerA = Path.GetTempFileName();
         private String fingerB = Path.GetTempFileName();
-        private CamsWebServer camsWeb = new CamsWebServer("http://127.0.0.1:53125/cams/callback/", SERVICE_TAG_ID, AUTH_TOKEN, SECURITY_KEY);
+        private CamsWebServer camsWeb = new CamsWebServer(CALLBACK_URL, SERVICE_TAG_ID, AUTH_TOKEN, SECURITY_KEY);
         private Service1 service = new Service1();
 
         public LicenseTests()
@@ -51,7 +52,7 @@ namespace CamsFpHandler.Tests
             license.LastKnownTime = DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ssK");
             license.Version = GlobalProperties.version;
             license.Serial_number = SERIAL;
-            license.CallBackUrl = "http://127.0.0.1:53125/cams/callback/";
+            license.CallBackUrl = CALLBACK_URL;
             license.ServiceTagId = SERVICE_TAG_ID;
             license.AuthToken = AUTH_TOKEN;
             license.SecurityKey = SECURITY_KEY;
@@ -168,7 +169,13 @@ namespace CamsFpHandler.Tests
             Assert.Equal("-204", errorCodeOf(TestClient.send("GET", "/cams/fp-scanner/capture")));
             Assert.Empty(camsWeb.transactions);
         }
+    }
 
+    /// <summary>
+    /// The rules the licence file is read by; they need no running service
+    /// </summary>
+    public class LicenseFileTests
+    {
         [Fact]
         public void licenceFileRules()
         {
