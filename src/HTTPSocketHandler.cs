@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace CamsFpHandler
 {
@@ -345,6 +346,21 @@ namespace CamsFpHandler
             Logger.fileLog("Enter into readHttpRawData");
             var buffer = new Byte[1<<21]; // 2 MB
             var recSize = http.Receive(buffer);
+            // The headers and the body may come in several segments: receives until the blank line and the
+            // Content-Length bytes after it are in, or the client has sent all it will
+            int received = recSize;
+            while (received > 0 && recSize < buffer.Length)
+            {
+                String head = System.Text.Encoding.ASCII.GetString(buffer, 0, recSize);
+                int headEnd = head.IndexOf("\r\n\r\n");
+                var contentLength = Regex.Match(head.Substring(0, Math.Max(headEnd, 0)), @"content-length:\s*(\d+)", RegexOptions.IgnoreCase);
+                if (headEnd >= 0 && (!contentLength.Success || recSize >= headEnd + 4 + int.Parse(contentLength.Groups[1].Value)))
+                {
+                    break;
+                }
+                received = http.Receive(buffer, recSize, buffer.Length - recSize, SocketFlags.None);
+                recSize += received;
+            }
             var actualBuffer = new Byte[recSize];
 
             for (int i = 0; i < recSize; i++)

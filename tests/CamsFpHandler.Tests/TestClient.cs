@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -26,7 +27,8 @@ namespace CamsFpHandler.Tests
         }
 
         /// <summary>
-        /// Sends one request, with the multipart field txnid when given, and returns the body of its 200 answer
+        /// Sends one request, with the multipart field txnid when given (in a segment of its own after the headers), and
+        /// returns the body of its 200 answer
         /// </summary>
         public static String send(String method, String path, String txnid = null)
         {
@@ -41,8 +43,14 @@ namespace CamsFpHandler.Tests
             {
                 client.ReceiveTimeout = 20000;
                 NetworkStream stream = client.GetStream();
-                byte[] request = Encoding.ASCII.GetBytes(method + " " + path + " HTTP/1.1\r\nHost: 127.0.0.1\r\n" + headers + "\r\n" + body);
+                byte[] request = Encoding.ASCII.GetBytes(method + " " + path + " HTTP/1.1\r\nHost: 127.0.0.1\r\n" + headers + "\r\n");
                 stream.Write(request, 0, request.Length);
+                if (body.Length > 0)
+                {
+                    Thread.Sleep(100);
+                    request = Encoding.ASCII.GetBytes(body);
+                    stream.Write(request, 0, request.Length);
+                }
                 String response = new StreamReader(stream).ReadToEnd();
                 Assert.StartsWith("HTTP/1.1 200 OK\r\n", response);
                 return response.Substring(response.IndexOf("\r\n\r\n") + 4);
