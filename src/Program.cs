@@ -20,7 +20,11 @@ namespace CamsFpHandler
 			{ 
 				new Service1() 
 			};
-            ServiceBase.Run(ServicesToRun);
+            // Only the service control manager runs the service; a start from a console goes on to install or uninstall
+            if (!Environment.UserInteractive)
+            {
+                ServiceBase.Run(ServicesToRun);
+            }
 
 
 
