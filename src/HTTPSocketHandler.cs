@@ -426,8 +426,8 @@ namespace CamsFpHandler
                 var paramList = httpQueryString.Split('&');
                 foreach(String param in paramList){
                     int index = param.IndexOf('=');
-                    var key = param.Substring(0, index);
-                    var value = param.Substring(index+1);
+                    var key = index < 0 ? param : param.Substring(0, index);
+                    var value = index < 0 ? "" : param.Substring(index+1);
                     httpParameters.Add(key, value);
                     Logger.fileLog("Param "+key + value);
                 }
@@ -625,6 +625,7 @@ namespace CamsFpHandler
                     var response = ex.Response as HttpWebResponse;
                     if (response != null)
                     {
+                        response.Close();
                         if (response.StatusCode == HttpStatusCode.NotFound)
                         {
                             decrptedData = DESTINATION_SERVER_NOT_REACHABLE;

@@ -68,8 +68,8 @@ namespace CamsFpHandler
         public void Stop()
         {
              Logger.info("Listen stop triggered");
-             // Cleared before connection.Stop() so the polling loop ends instead of calling
-             // Pending() on a stopped listener.
+             // Cleared before connection.Stop() so the polling loop ends; a call on the stopped listener
+             // that has already passed the loop check ends it too.
              listening = false;
             connection.Stop();
             try
@@ -88,32 +88,40 @@ namespace CamsFpHandler
         public void listener()
         {
             Logger.fileLog("Enter into Listener");
-            while (listening)
+            try
             {
-                // Pending() is polled so the loop can re-check listening every 100 ms; a blocking
-                // AcceptSocket() would keep the thread waiting after Stop() until a client
-                // connected.
-                if (!connection.Pending())
+                while (listening)
                 {
-
-                    Thread.Sleep(100);
-                }
-                else
-                {
-                    Logger.info("Listen: Waiting for request");
-                    Socket firstSocket = connection.AcceptSocket();
-                    if (firstSocket.Connected)
+                    // Pending() is polled so the loop can re-check listening every 100 ms; a blocking
+                    // AcceptSocket() would keep the thread waiting after Stop() until a client
+                    // connected.
+                    if (!connection.Pending())
                     {
-                        
-                        // One thread per accepted socket, so a slow client does not hold up
-                        // accepting others.
-                        Thread handle = new Thread(() => this.handlRequest(firstSocket));
-                        handle.Start();
-                        
+
+                        Thread.Sleep(100);
                     }
-                }
+                    else
+                    {
+                        Logger.info("Listen: Waiting for request");
+                        Socket firstSocket = connection.AcceptSocket();
+                        if (firstSocket.Connected)
+                        {
+                        
+                            // One thread per accepted socket, so a slow client does not hold up
+                            // accepting others.
+                            Thread handle = new Thread(() => this.handlRequest(firstSocket));
+                            handle.Start();
+                        
+                        }
+                    }
                 
 
+                }
+            }
+            catch (Exception e) when (!listening)
+            {
+                // Stop() overtook the loop check, and Pending() or AcceptSocket() ran on the stopped listener
+                Logger.info("Listen: listener stopped " + e.Message);
             }
             
         }
