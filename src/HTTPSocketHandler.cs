@@ -349,12 +349,20 @@ namespace CamsFpHandler
             // The headers and the body may come in several segments: receives until the blank line and the
             // Content-Length bytes after it are in, or the client has sent all it will
             int received = recSize;
+            int requestSize = -1; // known once the blank line is in
             while (received > 0 && recSize < buffer.Length)
             {
-                String head = System.Text.Encoding.ASCII.GetString(buffer, 0, recSize);
-                int headEnd = head.IndexOf("\r\n\r\n");
-                var contentLength = Regex.Match(head.Substring(0, Math.Max(headEnd, 0)), @"content-length:\s*(\d+)", RegexOptions.IgnoreCase);
-                if (headEnd >= 0 && (!contentLength.Success || recSize >= headEnd + 4 + int.Parse(contentLength.Groups[1].Value)))
+                if (requestSize < 0)
+                {
+                    String head = System.Text.Encoding.ASCII.GetString(buffer, 0, recSize);
+                    int headEnd = head.IndexOf("\r\n\r\n");
+                    if (headEnd >= 0)
+                    {
+                        var contentLength = Regex.Match(head.Substring(0, headEnd), @"content-length:\s*(\d+)", RegexOptions.IgnoreCase);
+                        requestSize = headEnd + 4 + (contentLength.Success ? int.Parse(contentLength.Groups[1].Value) : 0);
+                    }
+                }
+                if (requestSize >= 0 && recSize >= requestSize)
                 {
                     break;
                 }
