@@ -151,7 +151,7 @@ namespace CamsFpHandler
                         else
                         {
                             checkAndUpdateLastKnownTime(serverResponseModel.current_time);
-                            responseModel.transcation_id = serverResponseModel.transaction_id;
+                            responseModel.transaction_id = serverResponseModel.transaction_id;
                         }
 
                     }
@@ -587,7 +587,7 @@ namespace CamsFpHandler
         /// <param name="responseString"></param>
         private string sendToServer(string responseString)
         {
-            string decrptedData = "";
+            string responseData = "";
             
                 try
                 {
@@ -612,19 +612,19 @@ namespace CamsFpHandler
                         {
                             using (var streamReader = new StreamReader(response.GetResponseStream()))
                             {
-                                decrptedData = streamReader.ReadToEnd();
+                                responseData = streamReader.ReadToEnd();
 
-                                Logger.info("result :" + decrptedData);
+                                Logger.info("result :" + responseData);
                             }
                         }
                         else
                         {
-                            decrptedData = DESTINATION_SERVER_NOT_REACHABLE;
+                            responseData = DESTINATION_SERVER_NOT_REACHABLE;
                         }
                     }
                     else
                     {
-                        decrptedData = DESTINATION_SERVER_NOT_REACHABLE;
+                        responseData = DESTINATION_SERVER_NOT_REACHABLE;
                     }
 
                 }
@@ -636,21 +636,21 @@ namespace CamsFpHandler
                         response.Close();
                         if (response.StatusCode == HttpStatusCode.NotFound)
                         {
-                            decrptedData = DESTINATION_SERVER_NOT_REACHABLE;
+                            responseData = DESTINATION_SERVER_NOT_REACHABLE;
                         }
                         else
                         {
-                            decrptedData = DESTINATION_SERVER_NOT_REACHABLE;
+                            responseData = DESTINATION_SERVER_NOT_REACHABLE;
                         }
                     }
                     else
                     {
-                        decrptedData = DESTINATION_SERVER_NOT_REACHABLE;
+                        responseData = DESTINATION_SERVER_NOT_REACHABLE;
                     }
 
                 }
         
-            return decrptedData;
+            return responseData;
         }
 
 

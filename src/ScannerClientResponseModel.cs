@@ -13,7 +13,7 @@ namespace CamsFpHandler
         public String operation { get; set; }
 
         public void setScannerResponseModel(ScannerResponseModel responseModel) {
-            this.transaction_id = responseModel.transcation_id;
+            this.transaction_id = responseModel.transaction_id;
             this.current_time = responseModel.current_time;
             this.auth_token = responseModel.auth_token; ;
             this.error_code = responseModel.error_code;

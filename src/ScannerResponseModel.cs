@@ -15,7 +15,7 @@ namespace CamsFpHandler
         public String fp_image_size { get; set; }
         public String score { get; set; }
 
-        public String transcation_id { get; set; }
+        public String transaction_id { get; set; }
         public String service_tag_id { get; set; }
         public String error_code { get; set; }
         public String error_message { get; set; }
