@@ -232,8 +232,6 @@ namespace CamsFpHandler
 
                 scanner = new CamsScanner();
 
-                CamsFpTemplate template = new CamsFpTemplate();
-
 
                 if (httpURL.CompareTo("/cams/fp-scanner/capture") == 0)
                 {
@@ -291,7 +289,6 @@ namespace CamsFpHandler
                     Logger.fileLog("Comparing fingerprint........");
                     CamsFpTemplate template1 = new CamsFpTemplate();
                     CamsFpTemplate template2 = new CamsFpTemplate();
-                    CamsFpTemplate template3 = new CamsFpTemplate();
                     var referenceId = httpParameters["txnid"];
                     Logger.info("Compare referenceid " + referenceId);
 
@@ -504,11 +501,9 @@ namespace CamsFpHandler
             res += "Access-Control-Allow-Origin : *\r\n";
             #endregion
 
-            byte[] response;
             res += "Content-Length: " + content.Length + "\r\n\r\n";
             res += content;
-            response = System.Text.Encoding.GetEncoding("gb2312").GetBytes(res);
-            return response;
+            return System.Text.Encoding.GetEncoding("gb2312").GetBytes(res);
         }
 
 
@@ -530,7 +525,7 @@ namespace CamsFpHandler
                 responseModel.auth_token = infoModel.AuthToken;
                 responseModel.current_time = CamsUtils.getSytemCurrentTimeByFormat("yyyy-MM-dd'T'HH:mm:ssK");
                 //convert model to JSON String
-                string jsonString = JsonConvert.SerializeObject(responseModel).ToString();
+                string jsonString = JsonConvert.SerializeObject(responseModel);
                 Logger.info("jsonResponse prepared");
                 //AES encrypt the data
                 string encrptedResponse = AESSecurity.encrypt(jsonString, infoModel.SecurityKey);
@@ -557,7 +552,7 @@ namespace CamsFpHandler
                     responseModel.auth_token = infoModel.AuthToken;
                     responseModel.current_time = CamsUtils.getSytemCurrentTimeByFormat("yyyy-MM-dd'T'HH:mm:ssK");
                     //convert model to JSON String
-                    string jsonString = JsonConvert.SerializeObject(responseModel).ToString();
+                    string jsonString = JsonConvert.SerializeObject(responseModel);
                     Logger.info("jsonResponse prepared");
                     //AES encrypt the data
                     string encrptedResponse = AESSecurity.encrypt(jsonString, infoModel.SecurityKey);
@@ -565,8 +560,7 @@ namespace CamsFpHandler
                     ScannerClientResponseMainModel responseMainModel = new ScannerClientResponseMainModel();
                     responseMainModel.service_tag_id = infoModel.ServiceTagId;
                     responseMainModel.data = encrptedResponse;
-                    string encodedData = JsonConvert.SerializeObject(responseMainModel).ToString();
-                    encryptedData = encodedData;
+                    encryptedData = JsonConvert.SerializeObject(responseMainModel);
                 }
                 else
                 {

@@ -15,7 +15,7 @@ namespace CamsFpHandler
         public void setScannerResponseModel(ScannerResponseModel responseModel) {
             this.transaction_id = responseModel.transaction_id;
             this.current_time = responseModel.current_time;
-            this.auth_token = responseModel.auth_token; ;
+            this.auth_token = responseModel.auth_token;
             this.error_code = responseModel.error_code;
             this.error_message = responseModel.error_message;
             this.operation = responseModel.operation;

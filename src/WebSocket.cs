@@ -125,10 +125,8 @@ namespace CamsFpHandler
             }
             
         }
-        private void handlRequest(object httpObject)
+        private void handlRequest(Socket context)
         {
-            var context = httpObject as Socket;
-            
             Logger.fileLog("Enter into handle request");
             HTTPSocketHandler handler = new HTTPSocketHandler(context);
             handler.handle();
